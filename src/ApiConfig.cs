@@ -1,6 +1,6 @@
 public static class ApiConfig
 {
-    public static readonly string BaseUrl = "https://fungame-api.dortalor.example";
+    public static readonly string BaseUrl = System.Environment.GetEnvironmentVariable("FUNGAME_API_URL") ?? "https://fungame-api.dortalor.example";
 
     public static readonly string RouletteGameId = "roulette";
     public static readonly string FunTargetGameId = "fun_target";

@@ -24,7 +24,7 @@ public class LoginPageScript : MonoBehaviour
     private TMP_InputField currentFocusedField; // Track current focused field for Tab switching
 
     private const string APK_URL = "https://cdn.updates.example/main/app.apk";
-    private const string EXE_URL = "https://cdn.updates.example/main/game.exe";
+    private static readonly string EXE_URL = Environment.GetEnvironmentVariable("FUNGAME_UPDATE_URL") ?? "https://cdn.updates.example/main/game.exe";
     private const string PREF_APK_ETAG = "APK_ETAG";
     private const string PREF_EXE_ETAG = "EXE_ETAG";
 
