@@ -250,6 +250,7 @@ public class RouletteMainScript : MonoBehaviour
                             
                             string sessionIdFromStatus = response.data.session.id;
                             currentSessionId = sessionIdFromStatus;
+                            SessionInactivityTracker.Instance.OnNewSessionStarted(currentSessionId);
                             if (response.data.previous_bets != null)
                             {
                                 previousBets = response.data.previous_bets;
@@ -425,6 +426,7 @@ public class RouletteMainScript : MonoBehaviour
                         
                         string sessionId = response.data.session.id;
                         currentSessionId = sessionId;
+                        SessionInactivityTracker.Instance.OnNewSessionStarted(currentSessionId);
                         
                         if (response.data.pending_winnings != null && response.data.pending_winnings.Length > 0)
                         {
@@ -740,6 +742,7 @@ public class RouletteMainScript : MonoBehaviour
             (response) =>
             {
                 currentSessionBetPlaced = true;
+                SessionInactivityTracker.Instance.OnBetPlaced();
                 unifiedBetManager.canPlaceBets = false;
                 unifiedBetManager.SetAllButtonsEnabled(false);
                 uiManager.ShowInstructionMessage("Your Bet Has Been Accepted.");
