@@ -110,7 +110,7 @@ namespace UnityEngine
         // ---- frames ----
 
         /// <summary>
-        /// One frame: posted actions, input, Start, Update, coroutines, Invokes, OnGUI, then the
+        /// One frame: posted actions, Start, input, Update, coroutines, Invokes, OnGUI, then the
         /// destroys and the scene load asked for during the frame.
         /// </summary>
         public static void Step()
@@ -122,6 +122,9 @@ namespace UnityEngine
             time = now;
 
             for (int n = posted.Count; n > 0 && posted.TryDequeue(out Action a); n--) Safe(a);
+            // Start runs before the frame's input, so a new scene's listeners are in place.
+            foreach (MonoBehaviour b in behaviours.ToArray())
+                if (b.live && !b.started) { b.started = true; Send(b, "Start"); }
 
             foreach (KeyControl k in Keyboard.current.keys.Values)
                 if (k.held && k.pressedFrame < frame) { k.held = false; k.releasedFrame = frame; }
@@ -131,8 +134,6 @@ namespace UnityEngine
             foreach (var t in timedInput.ToArray())
                 if (t.at <= time) { timedInput.Remove(t); Safe(t.act); }
 
-            foreach (MonoBehaviour b in behaviours.ToArray())
-                if (b.live && !b.started) { b.started = true; Send(b, "Start"); }
             foreach (MonoBehaviour b in behaviours.ToArray())
                 if (b.live && b.started) Send(b, "Update");
 
