@@ -236,19 +236,24 @@ namespace UnityEngine
         public static void Click(GameObject go) => input.Add(() =>
         {
             GameObject target = Press(go, "Click");
-            if (target == null) return;
+            if (target != null) Release(target);
+        });
+
+        /// <summary>PointerDown now; the release (as a click's) after that many seconds of frames.</summary>
+        public static void Hold(GameObject go, float seconds) => input.Add(() =>
+        {
+            GameObject target = Press(go, "Hold");
+            if (target != null) timedInput.Add((time + seconds, () => { if (target) Release(target); }));
+        });
+
+        // Released over the pressed object: PointerUp, PointerClick, then the Button's onClick.
+        static void Release(GameObject target)
+        {
             Pointer(target, EventTriggerType.PointerUp);
             Pointer(target, EventTriggerType.PointerClick);
             Button button = target.GetComponent<Button>();
             if (button != null && button.isActiveAndEnabled && button.interactable) button.onClick.Invoke();
-        });
-
-        /// <summary>PointerDown now, PointerUp after that many seconds of frames; no click.</summary>
-        public static void Hold(GameObject go, float seconds) => input.Add(() =>
-        {
-            GameObject target = Press(go, "Hold");
-            if (target != null) timedInput.Add((time + seconds, () => { if (target) Pointer(target, EventTriggerType.PointerUp); }));
-        });
+        }
 
         /// <summary>
         /// "0"-"9", "Enter", "Space", "Tab", "Escape": the key is pressed this frame and released the
