@@ -440,12 +440,6 @@ public class FunTargetBetManager : MonoBehaviour
         // Reset on release so the following PointerClick is not taken as part of a long press;
         // OnPointerClick then relies on the press time for that.
         isLongPressing[number] = false;
-
-        // Clear press start time
-        if (buttonPressStartTime.ContainsKey(number))
-        {
-            buttonPressStartTime.Remove(number);
-        }
     }
 
     void OnPointerClick(int number, PointerEventData eventData)
@@ -453,6 +447,7 @@ public class FunTargetBetManager : MonoBehaviour
         // Check betting lock
         if (!canPlaceBets)
         {
+            buttonPressStartTime.Remove(number);
             ProductionLogger.LogWarning($"Betting is closed. Ignoring click for number {number}.");
             return;
         }
@@ -467,6 +462,7 @@ public class FunTargetBetManager : MonoBehaviour
         if (buttonPressStartTime.ContainsKey(number))
         {
             float pressDuration = Time.time - buttonPressStartTime[number];
+            buttonPressStartTime.Remove(number);
             if (pressDuration >= longPressDuration)
             {
                 // This was a long press, don't trigger single click
@@ -617,10 +613,10 @@ public class FunTargetBetManager : MonoBehaviour
         BetHistoryEntry historyEntry = new BetHistoryEntry(number, chipAmount);
         clickHistory.Add(historyEntry);
         
+        // Any new bet ends the winning-number flash from the last round, before the chip is shown.
+        StopWinningNumberButtonFlash();
         UpdateNumberVisual(number);
         OnTotalBetAmountChanged?.Invoke(GetTotalBetAmount());
-        // Any new bet ends the winning-number flash from the last round.
-        StopWinningNumberButtonFlash();
 
         // Trigger OnBetButtonClicked only for user clicks
         if (isUserClick)

@@ -188,7 +188,11 @@ public class JobTests : GameTest
         Assert.Equal(before, Number("ScoreText"));
         Click(Enumerable.Range(0, 8).Select(i => "Number" + i).ToArray());
         Do("key 8", "hold Number9 1");
-        EngineHost.RunFor(1.2f);
+        EngineHost.Step();
+        float release = Time.time + 1;
+        string held;
+        do { held = Text("Number9Count"); EngineHost.Step(); } while (Time.time < release);
+        Assert.Equal(held, Text("Number9Count")); // the release after a hold adds no bet
         decimal[] stakes = Enumerable.Range(0, 10).Select(i => Number($"Number{i}Count")).ToArray();
         Assert.Equal(1, stakes[8]);
         Assert.InRange(stakes[9], 3, 8);

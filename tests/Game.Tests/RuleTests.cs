@@ -128,7 +128,11 @@ public class RuleTests : GameTest
     public void BetOk_FlashesOnlyForTheMinimumBetWhileOpen()
     {
         OpenGame("player2", "FunTarget", 16);
-        Click("Number1", "Number1", "Number1", "Number1");
+        // A bet on the flashing winning number shows its chip.
+        UnityEngine.Object.FindObjectOfType<FunTargetBetManager>().FlashWinningNumberButton("1");
+        Click("Number1");
+        Assert.Equal("Chip", Sprite("Number1"));
+        Click("Number1", "Number1", "Number1");
         Assert.False(Flashes("BetOkButton", "BetOkButtonGlow"));
         Click("Number1");
         Assert.True(Flashes("BetOkButton", "BetOkButtonGlow"));
