@@ -298,6 +298,7 @@ public class LoginPageScript : MonoBehaviour
     private void OnUserLogout(LogoutData logoutData)
     {
         Debug.Log($"User logout event received: {logoutData.reason}");
+        CancelInvoke(nameof(LoadDashboard));
         TokenManager.ClearToken();
         SocketService.Instance.Disconnect();
         SocketService.Instance.OnUserLogout -= OnUserLogout;

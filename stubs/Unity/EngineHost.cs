@@ -437,6 +437,8 @@ namespace UnityEngine
 
         internal static void AddInvoke(MonoBehaviour b, string method, float delay) => invokes.Add((b, method, time + delay));
 
+        internal static void CancelInvoke(MonoBehaviour b, string method) => invokes.RemoveAll(i => ReferenceEquals(i.owner, b) && i.method == method);
+
         // Runs a coroutine to its next yield and notes what it waits for.
         internal static void Advance(Coroutine c)
         {

@@ -213,6 +213,8 @@ namespace UnityEngine
         public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
 
         public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time);
+
+        public void CancelInvoke(string methodName) => EngineHost.CancelInvoke(this, methodName);
     }
 
     public class Sprite : Object

@@ -68,7 +68,8 @@ public class JobTests : GameTest
         Until(() => SocketService.Instance.IsConnected, 5, "the socket");
     }
 
-    // 4. A login elsewhere while on the login page logs this one out with the reason shown.
+    // 4. A login elsewhere while on the login page logs this one out with the reason shown; the
+    // login page stays.
     [Fact]
     public void ForcedLogout_ClearsTokenAndShowsReason()
     {
@@ -79,6 +80,11 @@ public class JobTests : GameTest
         Until(() => Token == "" && Text("MessageText") != "Login successful!", 3, "the logout");
         Assert.Equal("You have been logged out. Reason: concurrent_login", Text("MessageText"));
         Assert.False(SocketService.Instance.IsConnected);
+        var page = UnityEngine.Object.FindObjectOfType<LoginPageScript>();
+        EngineHost.RunFor(3f);
+        Assert.Equal("LoginPage", Scene);
+        Assert.False(page); // the login page was reloaded by ReturnToLogin
+        Assert.Null(EngineHost.FindAny("BalanceText"));
     }
 
     // 5. The dashboard shows the balance and the refresh button fetches it again.
