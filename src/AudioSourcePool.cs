@@ -130,5 +130,6 @@ public class AudioSourcePool : MonoBehaviour
     
     public void LogPoolStats()
     {
+        ProductionLogger.LogImportant($"AudioSourcePool stats: {availableSources.Count} sources available, {activeSources.Count} playing");
     }
 }
