@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-// The typed commands: click NAME, hold NAME SECONDS, type NAME TEXT, key KEY, wait SECONDS,
+// The typed commands: click NAME, hold NAME SECONDS, type NAME TEXT, key KEY [SECONDS], wait SECONDS,
 // scene NAME, show, quit. NAME is a GameObject's name (see README.md for each scene's names).
 public static class Commands
 {
@@ -26,13 +26,13 @@ public static class Commands
             case "type" when go != null && go.GetComponent<TMP_InputField>() != null:
                 EngineHost.Type(go.GetComponent<TMP_InputField>(), w.Length > 2 ? w[2] : ""); break;
             case "click" or "hold" or "type" when w.Length > 1 && go == null: Console.WriteLine($"no active object named {w[1]}"); break;
-            case "key" when w.Length == 2 && Array.IndexOf(keys, w[1]) >= 0: EngineHost.PressKey(w[1]); break;
+            case "key" when (w.Length == 2 || hasSeconds) && Array.IndexOf(keys, w[1]) >= 0: EngineHost.PressKey(w[1], w.Length == 3 ? seconds : 0); break;
             case "key": Console.WriteLine("keys: " + string.Join(" ", keys)); break;
             case "wait" when w.Length == 2 && hasSeconds: EngineHost.RunFor(seconds); break;
             case "scene" when w.Length == 2: EngineHost.LoadSceneNow(w[1]); break;
             case "show": Show(); break;
             case "quit": EngineHost.Stop(); break;
-            default: Console.WriteLine("usage: click NAME | hold NAME SECONDS | type NAME TEXT | key KEY | wait SECONDS | scene NAME | show | quit"); break;
+            default: Console.WriteLine("usage: click NAME | hold NAME SECONDS | type NAME TEXT | key KEY [SECONDS] | wait SECONDS | scene NAME | show | quit"); break;
         }
     }
 

@@ -127,7 +127,7 @@ namespace UnityEngine
                 if (b.live && !b.started) { b.started = true; Send(b, "Start"); }
 
             foreach (KeyControl k in Keyboard.current.keys.Values)
-                if (k.held && k.pressedFrame < frame) { k.held = false; k.releasedFrame = frame; }
+                if (k.held && k.pressedFrame < frame && time >= k.releaseAt) { k.held = false; k.releasedFrame = frame; }
             Action[] pending = input.ToArray();
             input.Clear();
             foreach (Action a in pending) Safe(a);
@@ -257,10 +257,10 @@ namespace UnityEngine
 
         /// <summary>
         /// "0"-"9", "Enter", "Space", "Tab", "Escape": the key is pressed this frame and released the
-        /// next; Tab and Escape also give a KeyDown event to OnGUI; Enter submits the selected
-        /// TMP_InputField.
+        /// next, or held (isPressed) for that many seconds first; Tab and Escape also give a KeyDown
+        /// event to OnGUI; Enter submits the selected TMP_InputField.
         /// </summary>
-        public static void PressKey(string key)
+        public static void PressKey(string key, float seconds = 0)
         {
             bool gui = key == "Tab" || key == "Escape";
             if (!gui && !(key.Length == 1 && char.IsDigit(key[0])) && key != "Enter" && key != "Space")
@@ -270,6 +270,7 @@ namespace UnityEngine
                 KeyControl k = Keyboard.current.Key(key);
                 k.held = true;
                 k.pressedFrame = frame;
+                k.releaseAt = time + seconds;
                 if (gui) guiKeys.Add(key == "Tab" ? KeyCode.Tab : KeyCode.Escape);
                 GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
                 TMP_InputField field = selected != null ? selected.GetComponent<TMP_InputField>() : null;

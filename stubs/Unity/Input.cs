@@ -1,5 +1,5 @@
 // Stand-in for the Unity Input System: not the real package. Keys are pressed by
-// EngineHost.PressKey: pressed for one frame, released the next.
+// EngineHost.PressKey: pressed for one frame, or held for a given time, released the next frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -51,6 +51,7 @@ namespace UnityEngine.InputSystem.Controls
     {
         internal int pressedFrame = -1, releasedFrame = -1;
         internal bool held;
+        internal float releaseAt;
 
         public bool wasPressedThisFrame => pressedFrame == EngineHost.frame;
         public bool wasReleasedThisFrame => releasedFrame == EngineHost.frame;

@@ -128,6 +128,16 @@ public class RuleTests : GameTest
     public void BetOk_FlashesOnlyForTheMinimumBetWhileOpen()
     {
         OpenGame("player2", "FunTarget", 16);
+        // A held digit key bets at once, then again every longPressInterval until its release.
+        Do("key 6 1");
+        EngineHost.Step();
+        Assert.Equal("1", Text("Number6Count"));
+        EngineHost.RunFor(1.2f);
+        decimal held = Number("Number6Count");
+        Assert.True(held > 2, "bets while the key is held: " + held);
+        EngineHost.RunFor(0.3f);
+        Assert.Equal(held, Number("Number6Count"));
+        Click("CancelButton");
         // A bet on the flashing winning number shows its chip.
         UnityEngine.Object.FindObjectOfType<FunTargetBetManager>().FlashWinningNumberButton("1");
         Click("Number1");
