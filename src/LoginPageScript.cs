@@ -148,15 +148,24 @@ public class LoginPageScript : MonoBehaviour
 
         if (req.result == UnityEngine.Networking.UnityWebRequest.Result.Success)
         {
-            PlayerPrefs.SetString(PREF_EXE_ETAG, newETag);
-            PlayerPrefs.Save();
-
             ShowMessage("Download complete! Installing...", false);
             req.Dispose();
             yield return new WaitForSeconds(0.5f);
 
-            // Launch EXE
-            System.Diagnostics.Process.Start(exePath);
+            // Launch EXE; the new ETag is kept only once it has started, so an update that could
+            // not be started is offered again at the next check, and the login opens meanwhile.
+            try
+            {
+                System.Diagnostics.Process.Start(exePath);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError($"Failed to start the update: {e.Message}");
+                EnableLoginUI();
+                yield break;
+            }
+            PlayerPrefs.SetString(PREF_EXE_ETAG, newETag);
+            PlayerPrefs.Save();
             Application.Quit();
         }
         else

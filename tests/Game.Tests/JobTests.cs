@@ -27,7 +27,8 @@ public class JobTests : GameTest
         Assert.NotNull(EngineHost.Find("UsernameInput"));
     }
 
-    // 2. Update check: the first run keeps the served ETag; a changed one downloads the file.
+    // 2. Update check: the first run keeps the served ETag; a changed one downloads the file, and
+    // when the installer can't be started the login opens and the update is offered again.
     [Fact]
     public void UpdateCheck_KeepsETagThenDownloadsChangedFile()
     {
@@ -42,11 +43,15 @@ public class JobTests : GameTest
         PlayerPrefs.Save();
         EngineHost.Reset();
         Load("LoginPage");
-        // Starting the Windows installer that follows fails here: only the download is checked.
+        // Starting the Windows installer that follows fails here.
         Until(() => Text("MessageText") == "Download complete! Installing...", 10, "the download");
         string file = Path.Combine(Application.temporaryCachePath, "FunMindSP_Setup.exe");
         Assert.Equal(File.ReadAllBytes(Path.Combine(ServerFixture.Root, "stubs", "server", "updates", "game.exe")), File.ReadAllBytes(file));
-        Assert.Equal(etag, PlayerPrefs.GetString("EXE_ETAG", ""));
+        Until(() => Text("MessageText") == "Please Now Login", 5, "the login after the failed start");
+        Assert.True(Go("EnterButton").GetComponent<Button>().interactable);
+        Assert.Equal("\"an older build\"", PlayerPrefs.GetString("EXE_ETAG", ""));
+        PlayerPrefs.SetString("EXE_ETAG", etag);
+        PlayerPrefs.Save();
     }
 
     // 3. Login: Tab moves to the password, Enter logs in, the token is saved, the inactivity
