@@ -439,6 +439,9 @@ public class FunTargetMainScript : MonoBehaviour
         // Pending winnings data is already available from initial fetch
         if (hasPendingWinnings && pendingWinnings != null && pendingWinnings.Length > 0)
         {
+            // No spin runs, so the flag is cleared again for the ticks, the auto-bet and the
+            // session reload after the claim.
+            isSpinning = false;
             return;
         }
 

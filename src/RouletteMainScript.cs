@@ -406,11 +406,12 @@ public class RouletteMainScript : MonoBehaviour
     void FetchSessionDuringSpin()
     {
         string url = ApiConfig.Url($"/api/games/{ApiConfig.RouletteGameId}/sessions/active");
-        // While winnings are unclaimed, the spin fetch is skipped entirely. No animation plays and
-        // OnSpinComplete never runs from here, so isSpinning stays true until the claim flow
-        // reloads the session.
+        // While winnings are unclaimed, the spin fetch is skipped entirely and no animation plays,
+        // so isSpinning is cleared again for the ticks, the auto-bet and the session reload after
+        // the claim.
         if (hasPendingWinnings && pendingWinnings != null && pendingWinnings.Length > 0)
         {
+            isSpinning = false;
             return;
         }
         

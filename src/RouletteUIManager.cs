@@ -256,6 +256,9 @@ public class RouletteUIManager : MonoBehaviour
         // Take the last 5 sessions (they're already sorted by getSessions)
         foreach (var session in sessions)
         {
+            if (displayCount >= lastWinningNumbersText.Length)
+                break;
+
             // Sessions with no result or an empty number are skipped, and they don't take up a
             // display slot.
             if (session != null && session.result != null && !string.IsNullOrEmpty(session.result.number))

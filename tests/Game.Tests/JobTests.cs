@@ -190,7 +190,7 @@ public class JobTests : GameTest
     }
 
     // 10. Fun Target: bets on every number by click, digit key and hold, Bet OK, the reel stops on
-    // the result, Take (Space) claims the win.
+    // the result, Take (Space) claims the win, left past the next round's end.
     [Fact]
     public void FunTarget_RoundWinsAndTakes()
     {
@@ -221,14 +221,17 @@ public class JobTests : GameTest
         decimal win = 9 * stakes[number];
         Assert.Equal(win.ToString("F2"), Text("WinnerText"));
         Assert.True(Flashes("TakeButton", "TakeButtonGlow"));
+        Until(() => Text("InstructionText") == "FOR AMUSEMENT ONLY NO CASH VALUE", 60, "the next round's end");
 
         Do("key Space");
         Until(() => Number("ScoreText") == before - stakes.Sum() + win, 5, "the claimed win");
         Assert.Equal(before - stakes.Sum() + win, Api.Balance(Token));
         Assert.Equal("", Text("Number9Count"));
+        Until(() => TimerSeconds() is >= 0 and <= 25, 3, "the timer of the server's round");
     }
 
-    // 11. Roulette: bet on the three dozens, 0 and 00, Enter, the wheel stops on the pocket, Take.
+    // 11. Roulette: bet on the three dozens, 0 and 00, Enter, the wheel stops on the pocket, Take
+    // after the next round's end; five result slots show the newest five results.
     [Fact]
     public void Roulette_RoundWinsAndTakes()
     {
@@ -247,10 +250,17 @@ public class JobTests : GameTest
         decimal win = number is "0" or "00" ? 36 : 3;
         Assert.Equal(win.ToString("F2"), Text("WinnerText"));
         Assert.True(Flashes("TakeButton", "TakeButtonGlow"));
+        Until(() => Text("InstructionText") == "FOR AMUSEMENT ONLY NO CASH VALUE", 60, "the next round's end");
 
         Click("TakeButton");
         Until(() => Number("ScoreText") == before - 5 + win, 5, "the claimed win");
         Assert.Equal(before - 5 + win, Api.Balance(Token));
+        Until(() => TimerSeconds() is >= 0 and <= 25, 3, "the timer of the server's round");
+
+        var ui = UnityEngine.Object.FindObjectOfType<RouletteUIManager>();
+        ui.lastWinningNumbersText = ui.lastWinningNumbersText.Take(5).ToArray();
+        ui.UpdateRecentSessions(Enumerable.Range(0, 6).Select(i => new RecentSessionData { result = new ResultData { number = i.ToString() } }).ToArray());
+        Assert.Equal("4", Text("LastResult4"));
     }
 
     // 12. Three roulette rounds without a bet log the player out.
