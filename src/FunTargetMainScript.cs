@@ -380,8 +380,8 @@ public class FunTargetMainScript : MonoBehaviour
                 PlayTick(tickSoundClip);
             }
 
-            // Check if we're at 10 seconds - trigger auto-bet
-            if (currentTimeRemaining == 10)
+            // At 10 seconds or less - trigger auto-bet (a round joined with less left gets it too)
+            if (currentTimeRemaining <= 10)
             {
                 CheckAutoBet();
             }

@@ -358,10 +358,9 @@ public class RouletteMainScript : MonoBehaviour
                 PlayTick(tickSoundClip);
             }
             
-            // Ten seconds before the deadline is the only point where bets are submitted or
-            // discarded. The check uses equality, so a remaining time that jumps past 10 (for
-            // example, restarting from a parsed end time of 8) skips auto-betting for that round.
-            if (currentTimeRemaining == 10)
+            // From ten seconds before the deadline bets are submitted or discarded, also when the
+            // remaining time jumps past 10 (for example, restarting from a parsed end time of 8).
+            if (currentTimeRemaining <= 10)
             {
                 CheckAutoBet();
             }
