@@ -132,8 +132,9 @@ public class PointTransferController : MonoBehaviour
             return;
         }
         // Empty amount falls through to TryParse and shows "Invalid amount" instead of a dedicated
-        // message.
-        if (!float.TryParse(amountStr, out float amount) || amount <= 0)
+        // message. Group separators are refused, so a decimal point of another locale is not
+        // read as one.
+        if (!float.TryParse(amountStr, System.Globalization.NumberStyles.Float, null, out float amount) || amount <= 0)
         {
             ShowResponse("Invalid amount", false);
             return;

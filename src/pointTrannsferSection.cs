@@ -84,9 +84,9 @@ public class pointTrannsferSection : MonoBehaviour
             return;
         }
 
-        // Parsing uses the current culture, so a comma decimal may parse differently per device;
-        // zero and negatives are refused.
-        if (!float.TryParse(amountStr, out float amount) || amount <= 0)
+        // Parsing uses the current culture's decimal separator and refuses group separators, so
+        // the other locale's decimal mark is not read as one; zero and negatives are refused.
+        if (!float.TryParse(amountStr, System.Globalization.NumberStyles.Float, null, out float amount) || amount <= 0)
         {
             ShowResponse("Invalid amount", false);
             return;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -46,6 +47,16 @@ public class RuleTests : GameTest
         Transfer("Section", "8888", pin, "5", "User not found");
         Transfer("Section", to, "0000", "5", "Invalid PIN");
         Transfer("Section", to, pin, "99999999", "Insufficient balance");
+
+        // Where the comma is the decimal mark, a dot is refused, not read as a group separator.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Transfer("Transfer", to, pin, "12.5", "Invalid amount");
+            Transfer("Section", to, pin, "12.5", "Invalid amount");
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal(balance, Api.Balance(Token));
     }
 
