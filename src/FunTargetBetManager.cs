@@ -127,18 +127,18 @@ public class FunTargetBetManager : MonoBehaviour
         // Stop continuous betting on key release
         for (int i = 0; i < NUMBER_COUNT; i++)
         {
-            // Releases of keys other than the one being held are ignored, so letting go of a
-            // second digit does not end the first digit's continuous betting.
+            // A release ends that digit's own continuous betting, also when a later digit has
+            // taken over the tracking, so letting go of a second digit does not end the first's.
             if (numberKeys[i].wasReleasedThisFrame || numpadKeys[i].wasReleasedThisFrame)
             {
+                if (continuousBettingCoroutines.ContainsKey(i) && continuousBettingCoroutines[i] != null)
+                {
+                    StopCoroutine(continuousBettingCoroutines[i]);
+                    continuousBettingCoroutines[i] = null;
+                }
+                isLongPressing[i] = false;
                 if (keyboardHeldNumber == i)
                 {
-                    if (continuousBettingCoroutines.ContainsKey(i) && continuousBettingCoroutines[i] != null)
-                    {
-                        StopCoroutine(continuousBettingCoroutines[i]);
-                        continuousBettingCoroutines[i] = null;
-                    }
-                    isLongPressing[i] = false;
                     keyboardHeldNumber = -1;
                 }
             }

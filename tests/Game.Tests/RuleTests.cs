@@ -148,6 +148,14 @@ public class RuleTests : GameTest
         Assert.True(held > 2, "bets while the key is held: " + held);
         EngineHost.RunFor(0.3f);
         Assert.Equal(held, Number("Number6Count"));
+        // Holding 6 into its continuous betting, then 7: 6's release ends 6's bets.
+        Do("key 6 1");
+        EngineHost.RunFor(0.7f);
+        Do("key 7 0.2");
+        EngineHost.RunFor(0.8f);
+        held = Number("Number6Count");
+        EngineHost.RunFor(0.3f);
+        Assert.Equal(held, Number("Number6Count"));
         Click("CancelButton");
         // A bet on the flashing winning number shows its chip.
         UnityEngine.Object.FindObjectOfType<FunTargetBetManager>().FlashWinningNumberButton("1");
