@@ -90,6 +90,13 @@ public class SocketService : MonoBehaviour
         
         socket.OnConnected += (sender, e) =>
         {
+            // A socket that a later call replaced while it was still connecting or retrying is
+            // closed once it connects, so its handlers don't fire beside the new one's.
+            if (sender != socket)
+            {
+                ((SocketIO)sender).Dispose();
+                return;
+            }
             IsConnected = true;
             ProductionLogger.LogImportant("Socket connected");
             OnConnected?.Invoke();

@@ -299,7 +299,8 @@ public class JobTests : GameTest
         socket.OnBetPlaced += d => placed = d;
         socket.OnError += d => error = d.message;
         bool connected = false;
-        socket.Connect(() => connected = true);
+        socket.Connect();
+        socket.Connect(() => connected = true); // replaces the first socket, still connecting
         Until(() => connected && socket.IsConnected, 5, "the connection");
 
         socket.JoinGame("fun_target");
@@ -321,6 +322,12 @@ public class JobTests : GameTest
         countdowns = 0;
         EngineHost.RunFor(1.5f);
         Assert.Equal(0, countdowns);
+        int logouts = 0;
+        socket.OnUserLogout += d => logouts++;
+        Api.Login("shop1");
+        Until(() => logouts > 0, 5, "user-logout");
+        EngineHost.RunFor(0.5f);
+        Assert.Equal(1, logouts);
         socket.Disconnect();
         Assert.False(socket.IsConnected);
     }
