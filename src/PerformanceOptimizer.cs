@@ -49,7 +49,7 @@ public static class PerformanceOptimizer
         {
             if (renderer == null) continue;
             
-            foreach (var material in renderer.materials)
+            foreach (var material in renderer.sharedMaterials)
             {
                 if (material != null && material.shader.name.Contains("Standard"))
                 {

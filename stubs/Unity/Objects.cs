@@ -260,7 +260,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public Material[] materials { get; set; } = new Material[0];
+        public Material[] sharedMaterials { get; set; } = new Material[0];
     }
 
     public class Material : Object
