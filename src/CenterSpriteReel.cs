@@ -125,8 +125,7 @@ public class CenterSpriteReel : MonoBehaviour
         // Continuous rotation during spinning phase
         while (Time.time - startTime < spinningTime)
         {
-            float elapsedTime = Time.deltaTime;
-            currentZRotation -= rotationSpeed * elapsedTime; // Negative for clockwise (right to left)
+            currentZRotation -= rotationSpeed * Time.deltaTime; // Negative for clockwise (right to left)
 
             // Apply continuous Z-axis rotation
             if (rotationRectTransform != null)
@@ -163,8 +162,7 @@ public class CenterSpriteReel : MonoBehaviour
             // Smoothly transition to target rotation during final 0.5s
             while ((Time.time - transitionStartTime) < transitionTime && (Time.time - startTime) < totalDuration)
             {
-                float elapsedTime = Time.deltaTime;
-                currentZRotation += transitionSpeed * elapsedTime;
+                currentZRotation += transitionSpeed * Time.deltaTime;
 
                 // Apply smooth Z-axis rotation
                 if (rotationRectTransform != null)
@@ -177,7 +175,7 @@ public class CenterSpriteReel : MonoBehaviour
         }
     }
 
-    IEnumerator PlayRoutineWithStop(Sprite[] frames, int repeats, float duration, int stopAtIndex, string targetImage)
+    IEnumerator PlayRoutineWithStop(Sprite[] frames, int repeats, float totalDuration, int stopAtIndex, string targetImage)
     {
         if (frames == null || frames.Length == 0 || stopAtIndex < 0 || stopAtIndex >= frames.Length)
         {
@@ -190,7 +188,6 @@ public class CenterSpriteReel : MonoBehaviour
         float targetZRotation = GetZRotationValue(stopAtIndex);
 
         // Reserve last 0.5 seconds for smooth Z-rotation to target, exclude from spinning phase
-        float totalDuration = duration; // Total animation duration
         float smoothRotationTime = 0.5f; // Last 0.5 seconds for final Z-axis rotation
         float spinningTime = totalDuration - smoothRotationTime; // Time for sprite cycling (excluding last 0.5s)
 

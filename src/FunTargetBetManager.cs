@@ -779,8 +779,7 @@ public class FunTargetBetManager : MonoBehaviour
     /// </summary>
     public void FetchPlayerBalance()
     {
-        var api = ApiService.Instance;
-        api.Get(ApiConfig.Url("/api/player/balance"), (responseJson) =>
+        ApiService.Instance.Get(ApiConfig.Url("/api/player/balance"), (responseJson) =>
         {
             try
             {

@@ -260,7 +260,6 @@ public class FunTargetMainScript : MonoBehaviour
                         hasPendingWinnings = false;
                         pendingWinnings = null;
                         // No pending winnings, continue normally
-                        string currentSessionIdFromResponse = response.data.session.id;
                         
                         // Load and display previous bets
                         if (response.data.previous_bets != null)
@@ -454,9 +453,7 @@ public class FunTargetMainScript : MonoBehaviour
                 if (response.success && response.data != null)
                 {
                     storedSessionData = response.data.session;
-                    string currentSessionIdFromResponse = response.data.session.id;
-                    
-                    currentSessionId = currentSessionIdFromResponse;
+                    currentSessionId = response.data.session.id;
                     
                     // Check if user has pending winnings (refresh winning number)
                     if (response.data.pending_winnings != null && response.data.pending_winnings.Length > 0)

@@ -84,17 +84,14 @@ public class LoginPageScript : MonoBehaviour
 
     IEnumerator CheckForUpdate()
     {
-        string url = EXE_URL;
-        string etagKey = PREF_EXE_ETAG;
-        
-        UnityEngine.Networking.UnityWebRequest req = UnityEngine.Networking.UnityWebRequest.Head(url);
+        UnityEngine.Networking.UnityWebRequest req = UnityEngine.Networking.UnityWebRequest.Head(EXE_URL);
         req.timeout = 10;
         yield return req.SendWebRequest();
 
         if (req.result == UnityEngine.Networking.UnityWebRequest.Result.Success)
         {
             string newETag = req.GetResponseHeader("ETag");
-            string savedETag = PlayerPrefs.GetString(etagKey, "");
+            string savedETag = PlayerPrefs.GetString(PREF_EXE_ETAG, "");
 
             req.Dispose();
 
@@ -104,7 +101,7 @@ public class LoginPageScript : MonoBehaviour
                 if (string.IsNullOrEmpty(savedETag))
                 {
                     // First run - just save the ETag, no update needed
-                    PlayerPrefs.SetString(etagKey, newETag);
+                    PlayerPrefs.SetString(PREF_EXE_ETAG, newETag);
                     PlayerPrefs.Save();
                 }
                 else

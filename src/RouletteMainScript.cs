@@ -248,8 +248,7 @@ public class RouletteMainScript : MonoBehaviour
                             hasPendingWinnings = false;
                             pendingWinnings = null;
                             
-                            string sessionIdFromStatus = response.data.session.id;
-                            currentSessionId = sessionIdFromStatus;
+                            currentSessionId = response.data.session.id;
                             SessionInactivityTracker.Instance.OnNewSessionStarted(currentSessionId);
                             if (response.data.previous_bets != null)
                             {
@@ -424,8 +423,7 @@ public class RouletteMainScript : MonoBehaviour
                     {
                         storedSessionData = response.data.session;
                         
-                        string sessionId = response.data.session.id;
-                        currentSessionId = sessionId;
+                        currentSessionId = response.data.session.id;
                         SessionInactivityTracker.Instance.OnNewSessionStarted(currentSessionId);
                         
                         if (response.data.pending_winnings != null && response.data.pending_winnings.Length > 0)

@@ -250,7 +250,6 @@ public class RouletteUIManager : MonoBehaviour
         if (lastWinningNumbersText == null || sessions == null || sessions.Length == 0)
             return;
 
-        List<string> numbersList = new List<string>();
         int displayCount = 0;
 
         // Take the last 5 sessions (they're already sorted by getSessions)
@@ -263,8 +262,6 @@ public class RouletteUIManager : MonoBehaviour
             // display slot.
             if (session != null && session.result != null && !string.IsNullOrEmpty(session.result.number))
             {
-                numbersList.Add(session.result.number);
-                
                 // Access TMP_Text elements directly without GetComponent
                 lastWinningNumbersText[displayCount].text = session.result.number;
                 // Only "red" gets red text. Every other color value, including black and green,
@@ -273,8 +270,6 @@ public class RouletteUIManager : MonoBehaviour
                 displayCount++;
             }
         }
-        
-        string numbersString = string.Join(" ", numbersList.ToArray());
     }
 
 
