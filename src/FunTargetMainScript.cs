@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Linq;
 
 /// <summary>
 /// Main orchestrator for FunTarget game. Coordinates all game components.
@@ -788,12 +789,12 @@ public class FunTargetMainScript : MonoBehaviour
         PlaceBetsRequest request = new PlaceBetsRequest
         {
             session_id = currentSessionId,
-            bets = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(allBets, bet => new BetRequestItem
+            bets = allBets.Select(bet => new BetRequestItem
             {
                 bet_type = bet.bet_type,
                 bet_value = bet.bet_value,
                 amount = bet.amount
-            }))
+            }).ToArray()
         };
 
         string jsonBody = JsonUtility.ToJson(request);
