@@ -381,7 +381,7 @@ public class FunTargetMainScript : MonoBehaviour
             }
 
             // At 10 seconds or less - trigger auto-bet (a round joined with less left gets it too)
-            if (currentTimeRemaining <= 10)
+            if (currentTimeRemaining <= GameConstants.AUTO_BET_TIME_THRESHOLD)
             {
                 CheckAutoBet();
             }
@@ -597,11 +597,11 @@ public class FunTargetMainScript : MonoBehaviour
     {
         // These waits are fixed, 6.5 s plus 0.5 s, not tied to the reel, so they must be kept in
         // step with its spin length.
-        yield return new WaitForSeconds(6.5f);
+        yield return new WaitForSeconds(GameConstants.SPIN_ANIMATION_DURATION);
         PlaySound(soundEffectsSource, wheelEndClip);
 
         // Wait a bit more for spin to visually complete
-        yield return new WaitForSeconds(0.5f);
+        yield return new WaitForSeconds(GameConstants.SPIN_COMPLETE_WAIT);
         
         OnSpinComplete();
     }
@@ -721,7 +721,7 @@ public class FunTargetMainScript : MonoBehaviour
         }
 
         // Check if any bets are selected
-        if (betManager.GetTotalBetAmount() >= 5f)
+        if (betManager.GetTotalBetAmount() >= GameConstants.MINIMUM_BET_AMOUNT)
         {
             autoBetTriggered = true;
             PlaceAllBets();
@@ -741,7 +741,7 @@ public class FunTargetMainScript : MonoBehaviour
     /// </summary>
     private void UpdateSessionUI(SessionInfo session)
     {
-        bool canBet = session.status == "betting" && session.time_remaining > 10;
+        bool canBet = session.status == "betting" && session.time_remaining > GameConstants.AUTO_BET_TIME_THRESHOLD;
     }
 
     /// <summary>

@@ -220,7 +220,7 @@ public class FunTargetUIManager : MonoBehaviour
         currentTimerValue = timeRemaining;
 
         // Enforce betting cutoff when timer reaches 10 seconds
-        if (timeRemaining <= 10)
+        if (timeRemaining <= GameConstants.AUTO_BET_TIME_THRESHOLD)
         {
             // Betting closes at 10 seconds or less, matching the "more than 10 seconds" rule in
             // the BetOk flash check; it runs on every tick at or below 10, and only
@@ -693,8 +693,8 @@ public class FunTargetUIManager : MonoBehaviour
 
         // 5 is the minimum bet from the start message; BetOk flashes only when a real bet is
         // pending, there is time left and nothing has been sent yet.
-        bool conditionsMet = betManager.GetTotalBetAmount() >= 5f &&
-                             currentTimerValue > 10 &&
+        bool conditionsMet = betManager.GetTotalBetAmount() >= GameConstants.MINIMUM_BET_AMOUNT &&
+                             currentTimerValue > GameConstants.AUTO_BET_TIME_THRESHOLD &&
                              !betPlacedThisSession &&
                              betManager.canPlaceBets;
 

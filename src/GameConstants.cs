@@ -18,7 +18,8 @@ public static class GameConstants
     public const float LONG_PRESS_DURATION = 0.5f;
     public const float LONG_PRESS_BET_INTERVAL = 0.1f;
     /// <summary>
-    /// Same 5 as the BetOk flash threshold and the start message in the UI manager.
+    /// The least total that is sent at the auto-bet and that makes Bet OK flash; the start message
+    /// in the UI managers shows the same 5.
     /// </summary>
     public const float MINIMUM_BET_AMOUNT = 5f;
 

@@ -359,7 +359,7 @@ public class RouletteMainScript : MonoBehaviour
             
             // From ten seconds before the deadline bets are submitted or discarded, also when the
             // remaining time jumps past 10 (for example, restarting from a parsed end time of 8).
-            if (currentTimeRemaining <= 10)
+            if (currentTimeRemaining <= GameConstants.AUTO_BET_TIME_THRESHOLD)
             {
                 CheckAutoBet();
             }
@@ -657,7 +657,7 @@ public class RouletteMainScript : MonoBehaviour
         float totalBetAmount = unifiedBetManager.GetTotalBetAmount();
         // Five is the minimum total stake. Anything less is discarded rather than sent. Either way
         // the table is locked until the spin completes.
-        if (totalBetAmount >= 5f)
+        if (totalBetAmount >= GameConstants.MINIMUM_BET_AMOUNT)
         {
             autoBetTriggered = true;
             PlaceAllBets();
@@ -673,7 +673,7 @@ public class RouletteMainScript : MonoBehaviour
     
     void UpdateSessionUI(SessionInfo session)
     {
-        bool isBettingOpen = session.status == "betting" && session.time_remaining > 10;
+        bool isBettingOpen = session.status == "betting" && session.time_remaining > GameConstants.AUTO_BET_TIME_THRESHOLD;
     }
     
     public void PlaceAllBets()

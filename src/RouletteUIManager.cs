@@ -207,7 +207,7 @@ public class RouletteUIManager : MonoBehaviour
         currentTimerValue = timeRemaining; // Track current timer value
         
         // Disable betting UI buttons when timer <= 10 seconds
-        if (timeRemaining <= 10 && unifiedBetManager != null)
+        if (timeRemaining <= GameConstants.AUTO_BET_TIME_THRESHOLD && unifiedBetManager != null)
         {
             unifiedBetManager.canPlaceBets = false;
             unifiedBetManager.SetAllButtonsEnabled(false);
@@ -714,7 +714,7 @@ public class RouletteUIManager : MonoBehaviour
         }
 
         // Flash Bet OK only when: bet >= 5, timer > 10, and bet NOT yet placed this session
-        if (unifiedBetManager.GetTotalBetAmount() >= 5f && currentTimerValue > 10 &&
+        if (unifiedBetManager.GetTotalBetAmount() >= GameConstants.MINIMUM_BET_AMOUNT && currentTimerValue > GameConstants.AUTO_BET_TIME_THRESHOLD &&
             !betPlacedThisSession && unifiedBetManager.canPlaceBets && !hasPendingWinnings)
         {
             // The IsFlashing checks keep the flash from restarting on every timer tick, which

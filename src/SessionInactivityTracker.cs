@@ -61,7 +61,7 @@ public class SessionInactivityTracker : MonoBehaviour
         {
             inactivityCount++;
             SaveInactivityCount();
-            Debug.Log($"New session detected. Inactivity count: {inactivityCount}/3");
+            Debug.Log($"New session detected. Inactivity count: {inactivityCount}/{INACTIVITY_THRESHOLD}");
             CheckAndHandleAutoLogout();
         }
 
