@@ -103,19 +103,19 @@ public class RouletteMainScript : MonoBehaviour
         if (clip == null) { return; }
         // Effects fall back to the tick source when no dedicated source is assigned. PlayOneShot
         // lets overlapping clips play without cutting each other off.
-        AudioSource s = source != null ? source : tickSoundSource;
-        if (s == null)
+        AudioSource targetSource = source != null ? source : tickSoundSource;
+        if (targetSource == null)
         {
             tickSoundSource = GetComponent<AudioSource>();
             if (tickSoundSource == null)
             {
                 tickSoundSource = gameObject.AddComponent<AudioSource>();
             }
-            s = tickSoundSource;
+            targetSource = tickSoundSource;
         }
-        if (s != null)
+        if (targetSource != null)
         {
-            s.PlayOneShot(clip);
+            targetSource.PlayOneShot(clip);
         }
     }
     
@@ -768,13 +768,13 @@ public class RouletteMainScript : MonoBehaviour
     {
         if (unifiedBetManager != null && uiManager != null)
         {
-            // The local name hides the field: the score uses the manager's available balance, not
-            // the value stored by HandleBalanceUpdated.
-            float currentBalance = unifiedBetManager.GetAvailableBalance();
+            // The score uses the manager's available balance, not the value stored by
+            // HandleBalanceUpdated.
+            float availableBalance = unifiedBetManager.GetAvailableBalance();
             float totalBetAmount = unifiedBetManager.GetTotalBetAmount();
             // The score is balance minus chips on the table, floored at 0. For example, a balance
             // of 100 with 30 staked shows 70.
-            float scoreAmount = currentBalance - totalBetAmount;
+            float scoreAmount = availableBalance - totalBetAmount;
             
             scoreAmount = Mathf.Max(0f, scoreAmount);
             

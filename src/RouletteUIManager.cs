@@ -760,10 +760,10 @@ public class RouletteUIManager : MonoBehaviour
         // RouletteMainScript is absent.
         StopTakeButtonFlash();
 
-        var rouletteScript = FindObjectOfType<RouletteMainScript>();
-        if (rouletteScript != null)
+        var roulette = FindObjectOfType<RouletteMainScript>();
+        if (roulette != null)
         {
-            rouletteScript.ClaimPendingWinnings();
+            roulette.ClaimPendingWinnings();
         }
     }
 
