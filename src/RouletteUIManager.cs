@@ -553,7 +553,7 @@ public class RouletteUIManager : MonoBehaviour
         // below is never reached with these two values.
         bool showBetOk = !showReapply; // Show Bet OK when reapply is hidden
         
-        // OPTIMIZATION: Only update if state actually changed
+        // Only update if state actually changed
         if (showReapply == lastShowReapply && showBetOk == lastShowBetOk)
         {
             return; // No change needed, skip update

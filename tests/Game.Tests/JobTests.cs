@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// One test for each job in DESIGN.md's list, each asserting the result the job exists for.
+// One test for each job the game does, each asserting the result the job exists for.
 public class JobTests : GameTest
 {
     // 1. Splash: decorative images stop taking raycasts, the image blinks, the login page opens after 5 s.
